@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 
 namespace HTMLCP
 {
@@ -32,8 +35,33 @@ namespace HTMLCP
                 {
                     this.innerlist.Add(str, value);
                 }
+                if (this.fileName != null)
+                {
+                    new XElement("Variables", this.innerlist.Select(v => new XElement("Variable", new XAttribute("Name", v.Key), v.Value))).Save(this.fileName);
+                }
             }
         }
+
+        /// <summary>
+        /// Setting a file name loads the values kept in it; every later set writes them all back.
+        /// </summary>
+        public string FileName
+        {
+            get
+            {
+                return this.fileName;
+            }
+            set
+            {
+                this.fileName = value;
+                if (File.Exists(value))
+                {
+                    this.innerlist = XElement.Load(value).Elements("Variable").ToDictionary(v => (string)v.Attribute("Name"), v => v.Value);
+                }
+            }
+        }
+
+        string fileName;
 
 
         Dictionary<string, string> innerlist = new Dictionary<string, string>();

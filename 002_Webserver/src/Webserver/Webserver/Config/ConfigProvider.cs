@@ -53,7 +53,7 @@ namespace Webserver.Webserver.Config
                     config.Assemlies = new List<string>();
                     config.Assemlies.Add("System.dll");
                     config.Assemlies.Add("System.Drawing.dll");
-                    config.CompileLanguage = "CSharp";
+                    config.CompileLanguage = "csharp";
                     config.defaultfile = "index.hcp";
                     config.usings = new List<string>();
                     config.usings.Add("System");
