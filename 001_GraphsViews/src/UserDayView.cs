@@ -16,7 +16,7 @@ namespace Graphs.Views
         public void ApplyView(Statistic statistic, ZedGraphControl control)
         {
             GraphPane pane = control.GraphPane;
-            pane.Title.Text = "User Agents";
+            pane.Title.Text = "User Days";
 
             Dictionary<DateTime, int> items = GetItems(statistic);
 
