@@ -43,5 +43,14 @@ namespace Tests
             Assert.StartsWith("<p>Fehler beim parsen des htmlcp Codes:", page);
             Assert.EndsWith("<br/></p>", page);
         }
+
+        [Fact]
+        public void VisualBasicPageRunsAndItsSyntaxErrorComesBackAsParagraph()
+        {
+            // Compiled by stubs/vbnc, which the test command puts on the PATH.
+            config.CompileLanguage = "visualbasic";
+            Assert.Equal("Hallo Anna", Run("Response.Code = \"Hallo \" & Request.QueryString(\"name\")", new Dictionary<string, string> { { "name", "Anna" } }));
+            Assert.StartsWith("<p>Fehler beim parsen des htmlcp Codes:", Run("Response.Code = ("));
+        }
     }
 }

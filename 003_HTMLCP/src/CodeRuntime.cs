@@ -22,8 +22,8 @@ namespace htmlcp
 
         private Assembly GetAssembly(string code, Configuration config)
         {
-            // The provider is always C#, even when CompileLanguage is "visualbasic".
-            CodeDomProvider oCodeDomProvider = CodeDomProvider.CreateProvider("CSharp");
+            // The provider of the language whose source is built below.
+            CodeDomProvider oCodeDomProvider = CodeDomProvider.CreateProvider(config.CompileLanguage);
 
             //CompilerParameters erstellen      
             CompilerParameters oCompilerParameters = new CompilerParameters();
