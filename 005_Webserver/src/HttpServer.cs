@@ -78,8 +78,6 @@ namespace Webserver.xlib
                 if (line.StartsWith("Content-Length: "))
                     length = int.Parse(line.Substring(16));
             }
-            if (text.Length == 0)
-                return;
             char[] body = new char[length];
             int read = 0, n;
             while (read < length && (n = reader.Read(body, read, length - read)) > 0)
@@ -87,9 +85,12 @@ namespace Webserver.xlib
             text.Append("\r\n").Append(body, 0, read);
 
             IPAddress address = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
+            StatisticElement request = StatisticElementCreator.ParseHeader(text.ToString(), address);
+            // A connection closed without a request line is no request.
+            if (request.Address == null)
+                return;
             statistic.Register(text.ToString(), address);
             statistic.SaveStatistic(StatisticFile);
-            StatisticElement request = StatisticElementCreator.ParseHeader(text.ToString(), address);
 
             string status = "200 OK", type = "text/html; charset=utf-8";
             byte[] content;
