@@ -18,7 +18,7 @@ namespace Tests
         {
             // The compiler finds htmlcp.dll in the current folder.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            config = new ConfigProvider(Path.GetTempFileName()).Load();
+            config = new ConfigProvider(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).Load();
             context = new HttpContext(null, null, config, cache);
         }
 

@@ -59,6 +59,10 @@ namespace Tests
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "not xml");
+            Assert.Throws<InvalidOperationException>(() => new ConfigProvider(file).Load());
+            Assert.Equal("not xml", File.ReadAllText(file));
+
+            File.Delete(file);
             ConfigProvider provider = new ConfigProvider(file);
             Configuration config = provider.Load();
             Assert.Equal("csharp", config.CompileLanguage);

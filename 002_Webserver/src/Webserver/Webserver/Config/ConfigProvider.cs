@@ -19,8 +19,8 @@ namespace Webserver.Webserver.Config
         }
 
         /// <summary>
-        /// Any failure while reading, such as a missing file, malformed XML or a DTD, is caught.
-        /// The file is then overwritten with defaults, and those defaults are returned.
+        /// A missing file is written with defaults, and those defaults are returned. Any other
+        /// failure while reading, such as malformed XML or a DTD, escapes Load and leaves the file.
         /// </summary>
         public Configuration Load()
         {
@@ -43,9 +43,8 @@ namespace Webserver.Webserver.Config
                     }
                 }
             }
-            catch
+            catch (FileNotFoundException)
             {
-                // FileMode.Create truncates an existing unreadable file, so its contents are lost.
                 // If this write itself fails, the exception escapes Load.
                 using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
                 {
@@ -74,22 +73,15 @@ namespace Webserver.Webserver.Config
         }
 
         /// <summary>
-        /// Overwrites the whole file. Any exception, such as a locked file, is swallowed, so the
-        /// caller cannot tell whether the save succeeded.
+        /// Overwrites the whole file. Any exception, such as a locked file, escapes Save.
         /// </summary>
         public void Save(Configuration config)
         {
             XmlSerializer ser = new XmlSerializer(typeof(Configuration));
 
-            try
+            using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
             {
-                using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
-                {
-                    ser.Serialize(fs, config);
-                }
-            }
-            catch
-            {
+                ser.Serialize(fs, config);
             }
         }
 
