@@ -87,8 +87,8 @@ namespace Tests
             // Server.Variables is read back from its file by the next request.
             Assert.Contains("Besuch Nummer 2<", server.Send("GET /sub/index.hcp HTTP/1.1\r\n\r\n"));
 
-            string form = server.Send("POST /form.hcp HTTP/1.1\r\nCookie: c=7; d=8\r\nContent-Length: 7\r\n\r\na=x%20y");
-            Assert.EndsWith("\r\n\r\nPOST:x y:7:/form.hcp", form);
+            string form = server.Send("POST /form.hcp HTTP/1.1\r\nCookie: c=7; d=8\r\nContent-Length: 11\r\n\r\na=x%20y%3A1");
+            Assert.EndsWith("\r\n\r\nPOST:x y:1:7:/form.hcp", form);
             Assert.EndsWith("\r\n\r\nas it is", server.Send("GET /plain.txt HTTP/1.1\r\n\r\n"));
 
             string missing = server.Send("GET /missing.hcp HTTP/1.1\r\n\r\n");

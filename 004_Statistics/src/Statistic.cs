@@ -65,14 +65,13 @@ namespace Statistics
             }
             if (Return.Method == "POST")
             {
-                // The body is taken as the last non-empty line, because empty lines were removed
-                // during the split; a POST without a body therefore yields its last header line
-                // here.
-                Return.FormData = Lines[Lines.Length - 1];
+                // The body follows the blank line that ends the headers, so no header line is
+                // ever taken as form data.
+                int Body = Header.IndexOf("\r\n\r\n");
+                Return.FormData = Body < 0 ? "" : Header.Substring(Body + 4);
                 Return.FormData = System.Web.HttpUtility.UrlDecode(Return.FormData);
-                // A decoded body containing ':' is discarded, so a header line left last in a
-                // body-less POST is never stored as form data.
-                if (Return.FormData.Contains(":"))
+                // A POST without a body has no form data.
+                if (Return.FormData == "")
                     Return.FormData = null;
             }
             return Return;
