@@ -24,12 +24,12 @@ namespace Webserver {
                 Cache.Add(System.IO.Path.GetFullPath(filename), code);
         }
 
-        public void Rename(string n, string o) {
+        public void Rename(string newFilename, string oldFilename) {
             // Throws KeyNotFoundException if the old path is not cached, and the later Add throws
             // if the new path is already cached.
-            string code = Cache[System.IO.Path.GetFullPath(o)];
-            Cache.Remove(System.IO.Path.GetFullPath(o));
-            Cache.Add(System.IO.Path.GetFullPath(n), code);
+            string code = Cache[System.IO.Path.GetFullPath(oldFilename)];
+            Cache.Remove(System.IO.Path.GetFullPath(oldFilename));
+            Cache.Add(System.IO.Path.GetFullPath(newFilename), code);
         }
 
         public void Change(string key, string code) {

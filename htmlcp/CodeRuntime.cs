@@ -29,9 +29,9 @@ namespace htmlcp
             CompilerParameters oCompilerParameters = new CompilerParameters();
 
             //Referenzen hinzufügen      
-            foreach (string NameSpaces in config.Assemlies)
+            foreach (string AssemblyFile in config.Assemlies)
             {
-                oCompilerParameters.ReferencedAssemblies.Add(NameSpaces);
+                oCompilerParameters.ReferencedAssemblies.Add(AssemblyFile);
             }
             // The generated class uses the htmlcp types in its GetCode signature, so this
             // reference is always required.
@@ -128,8 +128,7 @@ namespace htmlcp
             // "Result" and "GetCode" must match the class and method names written into the
             // generated source in GetAssembly.
             object o = execute.CreateInstance("Result"); //Create an instance
-            Type bType = o.GetType();
-            MethodInfo MasterInfo = bType.GetMethod("GetCode");
+            MethodInfo GetCodeMethod = o.GetType().GetMethod("GetCode");
 
             htmlcp.Request Request = new htmlcp.Request();
             Request.Method = Method;
@@ -148,7 +147,7 @@ namespace htmlcp
             Context.Variables = variables;
             // GetCode writes its output into response.Code. Exceptions thrown by the page code are
             // not caught here, because only HtmlcpException is handled.
-            MasterInfo.Invoke(o, new object[] { Request, response, Context,server});
+            GetCodeMethod.Invoke(o, new object[] { Request, response, Context,server});
 
             string _res = response.Code;
             // Code is cleared after it is read, so a reused response does not append the next page
@@ -180,8 +179,7 @@ namespace htmlcp
             }
 
             object o = execute.CreateInstance("Result"); //Create an instance
-            Type bType = o.GetType();
-            MethodInfo MasterInfo = bType.GetMethod("GetCode");
+            MethodInfo GetCodeMethod = o.GetType().GetMethod("GetCode");
 
             htmlcp.Request Request = new htmlcp.Request();
             Request.Method = Method;
@@ -196,7 +194,7 @@ namespace htmlcp
             HTMLCP.VariableCollection variables=Context.Variables;
             Context = new HTMLCP.HttpContext(Request, server, config,Cache);
             Context.Variables = variables;
-            MasterInfo.Invoke(o, new object[] { Request, response, Context, server });
+            GetCodeMethod.Invoke(o, new object[] { Request, response, Context, server });
 
             string _res = response.Code;
             response.Code = "";
