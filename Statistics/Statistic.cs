@@ -191,7 +191,7 @@ namespace Statistics
         /// </summary>
         public void Register(String Header, IPAddress IPAddress)
         {
-            StatisticPoint Point = Current.Points.Cast<StatisticPoint>().Where(Point2 => Point2.Date.Date == DateTime.Now.Date).FirstOrDefault();
+            StatisticPoint Point = Current.Points.Where(Point2 => Point2.Date.Date == DateTime.Now.Date).FirstOrDefault();
             if (Point == null)
             {
                 Point = new StatisticPoint();

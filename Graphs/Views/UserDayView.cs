@@ -62,8 +62,7 @@ namespace Graphs.Views
 
         private Color GetRandomColor()
         {
-            Color color = Color.FromArgb(random.Next(0, 255), random.Next(0, 255), random.Next(0, 255));
-            return color;
+            return Color.FromArgb(random.Next(0, 255), random.Next(0, 255), random.Next(0, 255));
         }
     }
 }
